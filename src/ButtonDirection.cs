@@ -1,0 +1,8 @@
+namespace Seldavex.WpfGraph
+{
+	public enum ButtonDirection
+	{
+		Down,
+		Up
+	}
+}

@@ -1,0 +1,7 @@
+namespace Seldavex.WpfGraph
+{
+	public interface IGraphContent
+	{
+		Graph Graph { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace Seldavex.WpfGraph
+{
+	public interface IGraphPoint
+	{
+		double X { get; }
+		double Y { get; }
+	}
+}
