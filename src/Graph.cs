@@ -181,11 +181,12 @@ namespace Seldavex.WpfGraph
 		{
 			// With no offsets this returns the shared instance, which is null until a first
 			// successful scale. Otherwise it is a same-size rectangle shifted in data and screen
-			// units. graphOffsetY is subtracted because screen Y is inverted.
+			// units. Both data offsets are subtracted, as GraphElement draws at X - OffsetX and
+			// Y - OffsetY.
 			if (graphOffsetX == 0 && graphOffsetY == 0 && screenOffsetX == 0 && screenOffsetY == 0)
 				return ClipGeometry;
 			
-			return new RectangleGeometry(new Rect(CalculateScreenX(MinX + graphOffsetX) + screenOffsetX, 
+			return new RectangleGeometry(new Rect(CalculateScreenX(MinX - graphOffsetX) + screenOffsetX, 
 			                                      CalculateScreenY(MaxY - graphOffsetY) + screenOffsetY, 
 			                                      ClipGeometry.Rect.Width, 
 												  ClipGeometry.Rect.Height), 5, 5);
@@ -313,7 +314,7 @@ namespace Seldavex.WpfGraph
 			if (m_isYaxisLogarithmic)
 			{
 				m_factorY = height / ((maxY > 0 ? Math.Log(maxY, m_logYBase) : 0) - (minY > 0 ? Math.Log(minY, m_logYBase) : 0));
-				m_offsetY += (minY > 0 ? Math.Log(minY, m_logYBase) : 0) * -m_factorY;
+				m_offsetY += (maxY > 0 ? Math.Log(maxY, m_logYBase) : 0) * m_factorY;
 			}
 			else
 			{
@@ -378,7 +379,7 @@ namespace Seldavex.WpfGraph
 			if (!m_isYaxisLogarithmic)
 				return m_offsetY + -y * m_factorY;
 
-			return y <= 0 ? 0 : m_offsetY + Math.Log(y, m_logYBase) * m_factorY;
+			return y <= 0 ? 0 : m_offsetY - Math.Log(y, m_logYBase) * m_factorY;
 		}
 		
 		public double CalculateGraphX(double x)
@@ -699,7 +700,7 @@ namespace Seldavex.WpfGraph
 				return 0;
 
 			int count = 0;
-			var toRemove = Children.Cast<UIElement>().Where(predicate);
+			var toRemove = Children.Cast<UIElement>().Where(predicate).ToList();
 			
 			foreach (var element in toRemove)
 			{

@@ -202,7 +202,7 @@ namespace Seldavex.WpfGraph
 
             if ((Draggable & DragDirection.X) != 0)
             {
-                graphX = Graph.CalculateGraphX(p.X + m_diffX + m_offsetX);
+                graphX = Graph.CalculateGraphX(p.X + m_diffX) + m_offsetX;
                 if (graphX < MinX)
                     graphX = MinX;
                 if (graphX > MaxX)
@@ -211,7 +211,7 @@ namespace Seldavex.WpfGraph
 
             if ((Draggable & DragDirection.Y) != 0)
             {
-                graphY = Graph.CalculateGraphY(p.Y + m_diffY + m_offsetY);
+                graphY = Graph.CalculateGraphY(p.Y + m_diffY) + m_offsetY;
                 if (graphY < MinY)
                     graphY = MinY;
                 if (graphY > MaxY)
@@ -242,14 +242,11 @@ namespace Seldavex.WpfGraph
             get => base.Child;
             set
             {
-                // Unhooks from the old child first, otherwise it would keep firing drag handlers
-                // after being replaced.
-                if (base.Child != null)
-                {
-                    Child.MouseDown -= OnMouseDown;
-                    Child.MouseUp -= OnMouseUp;
-                    Child.MouseMove -= OnMouseMove;
-                }
+                // Unhooks from the current drag target first (the old child, or this element while
+                // it had none), otherwise it would keep firing drag handlers after being replaced.
+                DragTarget.MouseDown -= OnMouseDown;
+                DragTarget.MouseUp -= OnMouseUp;
+                DragTarget.MouseMove -= OnMouseMove;
                 base.Child = value;
                 UpdateMouseEvents();
             }

@@ -515,21 +515,21 @@ namespace Seldavex.WpfGraph
         }
 
         /// <summary>
-        /// Recomputes every screen coordinate after the graph scale changes. Here X and Y are
-        /// mapped without m_offsetX/m_offsetY.
+        /// Recomputes every screen coordinate after the graph scale changes, less the offsets as in
+        /// CalculateCanvasX/Y.
         /// </summary>
         protected override void OnGraphScaleChanged()
         {
             if (Graph != null)
             {
-                this.ScreenX = this.Graph.CalculateScreenX(this.X);
-                this.ScreenY = this.Graph.CalculateScreenY(this.Y);
+                this.ScreenX = this.Graph.CalculateScreenX(this.X - m_offsetX);
+                this.ScreenY = this.Graph.CalculateScreenY(this.Y - m_offsetY);
 
                 if (this.X1 != null)
-                    this.ScreenX1 = this.Graph.CalculateScreenX(this.X1.Value);
+                    this.ScreenX1 = this.Graph.CalculateScreenX(this.X1.Value - m_offsetX);
 
                 if (this.Y1 != null)
-                    this.ScreenY1 = this.Graph.CalculateScreenY(this.Y1.Value);
+                    this.ScreenY1 = this.Graph.CalculateScreenY(this.Y1.Value - m_offsetY);
             }
             UpdateClip();
         }

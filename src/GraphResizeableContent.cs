@@ -390,7 +390,10 @@ namespace Seldavex.WpfGraph
                     // A handle is shown only when resizing is on and none of its direction bits is
                     // locked; a corner is hidden if either of its sides is locked.
                     if (elem.IsResizeable && (((ResizeDirection)resizer.Tag) & elem.LockedResizeDirections) == 0)
-                        elem.Graph.Children.Add(resizer);
+                    {
+                        if (!elem.Graph.Children.Contains(resizer))
+                            elem.Graph.Children.Add(resizer);
+                    }
                     else
                         elem.Graph.Children.Remove(resizer);
                 }
@@ -412,7 +415,10 @@ namespace Seldavex.WpfGraph
                 foreach (var resizer in elem.m_resizers)
                 {
                     if (elem.IsResizeable && (((ResizeDirection)resizer.Tag) & elem.LockedResizeDirections) == 0)
-                        elem.Graph.Children.Add(resizer);
+                    {
+                        if (!elem.Graph.Children.Contains(resizer))
+                            elem.Graph.Children.Add(resizer);
+                    }
                     else
                         elem.Graph.Children.Remove(resizer);
                 }
@@ -442,9 +448,9 @@ namespace Seldavex.WpfGraph
             if (newGraph != null && IsResizeable)
             {
                 X = newGraph.MinX;
-                Y = newGraph.MinY;
+                Y = newGraph.MaxY;
                 X2 = newGraph.MaxX;
-                Y2 = newGraph.MaxY;
+                Y2 = newGraph.MinY;
 
                 foreach (var resizer in m_resizers)
                 {
@@ -669,10 +675,8 @@ namespace Seldavex.WpfGraph
 
                 m_scaledWidth = value;
 
-                // m_content is cast to FrameworkElement without a check, so a content that is not
-                // one throws here.
-                if (m_content != null)
-                    ((FrameworkElement)m_content).Width = m_scaledWidth;
+                if (Child is FrameworkElement child)
+                    child.Width = m_scaledWidth;
 
                 OnPropertyChanged("ScaledWidth");
             }
@@ -691,8 +695,8 @@ namespace Seldavex.WpfGraph
 
                 m_scaledHeight = value;
 
-                if (m_content != null)
-                    ((FrameworkElement)m_content).Height = m_scaledHeight;
+                if (Child is FrameworkElement child)
+                    child.Height = m_scaledHeight;
 
                 OnPropertyChanged("ScaledHeight");
             }
