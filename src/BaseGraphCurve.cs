@@ -109,6 +109,15 @@ namespace Seldavex.WpfGraph
 			}
 		}
 
+		protected override void UpdateClip()
+		{
+			// A GraphClip set on the curve takes the place of the graph's clip.
+			if (m_graphClip != null)
+				Clip = m_graphClip;
+			else
+				base.UpdateClip();
+		}
+
 		protected Point CalculatePoint(Point point)
 		{
 			return CalculatePoint(point.X, point.Y);

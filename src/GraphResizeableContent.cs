@@ -183,13 +183,14 @@ namespace Seldavex.WpfGraph
             X = newScreenX;
             X2 = newScreenX + diffX;
 
+            // Y is the top edge, so it is clamped to MaxY first and the bottom edge then to MinY.
             var newScreenY = Graph.CalculateGraphY(mousePosition.Y + m_diffY);
             diffY = Y2 - Y;
 
-            if (newScreenY < MinY)
-                newScreenY = MinY;
-            if (newScreenY + diffY > MaxY)
-                newScreenY = MaxY - diffY;
+            if (newScreenY > MaxY)
+                newScreenY = MaxY;
+            if (newScreenY + diffY < MinY)
+                newScreenY = MinY - diffY;
 
             Y = newScreenY;
             Y2 = newScreenY + diffY;

@@ -137,6 +137,12 @@ namespace Seldavex.WpfGraph.Tests
 			Assert.Equal(40, end.Y, 6);
 			Assert.Same(Brushes.Red, ((Path)curve.Children[0]).Stroke);
 			Assert.Same(graph.ClipGeometry, curve.Clip);
+
+			var clip = new RectangleGeometry(new Rect(0, 0, 10, 10));
+			curve.GraphClip = clip;
+			Assert.Same(clip, curve.Clip);
+			graph.MaxX = 300;
+			Assert.Same(clip, curve.Clip);
 		});
 	}
 }
