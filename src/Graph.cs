@@ -180,14 +180,14 @@ namespace Seldavex.WpfGraph
 		public RectangleGeometry CalculateClipGeometry(double graphOffsetX = 0, double graphOffsetY = 0, double screenOffsetX = 0, double screenOffsetY = 0)
 		{
 			// With no offsets this returns the shared instance, which is null until a first
-			// successful scale. Otherwise it is a same-size rectangle shifted in data and screen
+			// successful scale. Otherwise it is the clip rectangle shifted in data and screen
 			// units. Both data offsets are subtracted, as GraphElement draws at X - OffsetX and
 			// Y - OffsetY.
 			if (graphOffsetX == 0 && graphOffsetY == 0 && screenOffsetX == 0 && screenOffsetY == 0)
 				return ClipGeometry;
 			
-			return new RectangleGeometry(new Rect(CalculateScreenX(MinX - graphOffsetX) + screenOffsetX, 
-			                                      CalculateScreenY(MaxY - graphOffsetY) + screenOffsetY, 
+			return new RectangleGeometry(new Rect(ClipGeometry.Rect.X + CalculateScreenX(MinX - graphOffsetX) - CalculateScreenX(MinX) + screenOffsetX, 
+			                                      ClipGeometry.Rect.Y + CalculateScreenY(MaxY - graphOffsetY) - CalculateScreenY(MaxY) + screenOffsetY, 
 			                                      ClipGeometry.Rect.Width, 
 												  ClipGeometry.Rect.Height), 5, 5);
 		}
@@ -484,7 +484,11 @@ namespace Seldavex.WpfGraph
 		public FloatingDirection FloatingDirection
 		{
 			get => m_floatingDirection;
-			set => SetProperty(value, ref m_floatingDirection);
+			set
+			{
+				if (SetProperty(value, ref m_floatingDirection))
+					RecalculateScale(ActualWidth, ActualHeight);
+			}
 		}
 
 		public Point LastMousePosition { get => (Point)GetValue(LastMousePositionProperty); set => SetValue(LastMousePositionProperty, value); }
@@ -584,7 +588,7 @@ namespace Seldavex.WpfGraph
 
 			// Roles follow list order. If the first finger lifts, the second becomes the pointer
 			// finger.
-			if (e.TouchDevice.Id == m_touchPoints[0])
+			if (m_touchPoints.Count > 0 && e.TouchDevice.Id == m_touchPoints[0])
 			{
 				var position = e.TouchDevice.GetTouchPoint(this).Position;
 				LastMousePosition = Validate(new Point(CalculateGraphX(position.X), CalculateGraphY(position.Y)));

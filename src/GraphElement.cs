@@ -146,7 +146,7 @@ namespace Seldavex.WpfGraph
                 // An infinite screen value would make Canvas.SetLeft fail, so it is replaced with
                 // a finite extreme.
                 if (double.IsInfinity(value))
-                    value = double.MinValue;
+                    value = value > 0 ? double.MaxValue : double.MinValue;
 
                 m_screenX = value;
 
@@ -167,7 +167,7 @@ namespace Seldavex.WpfGraph
                     return;
 
                 if (double.IsInfinity(value))
-                    value = double.MaxValue;
+                    value = value > 0 ? double.MaxValue : double.MinValue;
 
                 m_screenY = value;
 
@@ -243,6 +243,8 @@ namespace Seldavex.WpfGraph
                     ScreenX1 = this.Graph.CalculateScreenX(X1.Value - m_offsetX);
                     UpdateClip();
                 }
+                else
+                    ScreenX1 = null;
             }
         }
 
@@ -255,6 +257,8 @@ namespace Seldavex.WpfGraph
                     ScreenY1 = this.Graph.CalculateScreenY(Y1.Value - m_offsetY);
                     UpdateClip();
                 }
+                else
+                    ScreenY1 = null;
             }
         }
 
@@ -527,9 +531,13 @@ namespace Seldavex.WpfGraph
 
                 if (this.X1 != null)
                     this.ScreenX1 = this.Graph.CalculateScreenX(this.X1.Value - m_offsetX);
+                else
+                    this.ScreenX1 = null;
 
                 if (this.Y1 != null)
                     this.ScreenY1 = this.Graph.CalculateScreenY(this.Y1.Value - m_offsetY);
+                else
+                    this.ScreenY1 = null;
             }
             UpdateClip();
         }

@@ -144,8 +144,9 @@ namespace Seldavex.WpfGraph
 				return;
 
 			view.DataContext = item;
-			Children.Add(view);
+			// Mapped first, so an equal item throws before its view is shown.
 			m_map.Add(item, view);
+			Children.Add(view);
 		}
 
 		private void Init()
@@ -160,22 +161,27 @@ namespace Seldavex.WpfGraph
 			if (ItemsSource?.GetEnumerator() == null || m_dataTemplate == null)
 				return;
 
-			try
+			foreach (object item in ItemsSource)
 			{
-				foreach (object item in ItemsSource)
+				try
+				{
 					AddItem(item);
-			}
-			catch (Exception)
-			{
-				Dispatcher.BeginInvoke(new Action(
-					() =>
-					{
-						foreach (FrameworkElement element in m_map.Values)
+				}
+				catch (Exception)
+				{
+					// An item equal to one already shown gets no view, and views that could not be
+					// added now are added on the dispatcher; the other items still get theirs.
+					Dispatcher.BeginInvoke(new Action(
+						() =>
 						{
-							Children.Add(element);
+							foreach (FrameworkElement element in m_map.Values)
+							{
+								if (!Children.Contains(element))
+									Children.Add(element);
+							}
 						}
-					}
-				));
+					));
+				}
 			}
 		}
 

@@ -75,8 +75,10 @@ namespace Seldavex.WpfGraph
                 typeof (GraphLine),
                 new PropertyMetadata(null, OnStrokeDashArrayPropertyChangedCallback));
 
-            X1PixelOffsetProperty = DependencyProperty.Register("X1PixelOffset", typeof (double), typeof (GraphLine));
-            X2PixelOffsetProperty = DependencyProperty.Register("X2PixelOffset", typeof (double), typeof (GraphLine));
+            X1PixelOffsetProperty = DependencyProperty.Register("X1PixelOffset", typeof (double), typeof (GraphLine),
+                new FrameworkPropertyMetadata(0.0, OnPropertyChangedCallback));
+            X2PixelOffsetProperty = DependencyProperty.Register("X2PixelOffset", typeof (double), typeof (GraphLine),
+                new FrameworkPropertyMetadata(0.0, OnPropertyChangedCallback));
 
             MarginProperty.OverrideMetadata(typeof (GraphLine), new FrameworkPropertyMetadata(new Thickness(),
                 OnMarginPropertyChangedCallback));

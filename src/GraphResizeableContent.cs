@@ -137,14 +137,14 @@ namespace Seldavex.WpfGraph
         }
 
         /// <summary>
-        /// Rectangles are the resize handles, so a release on one ends resizing; a release anywhere
-        /// else ends a drag.
+        /// A release on a resize handle ends resizing; a release anywhere else, the content too,
+        /// ends a drag.
         /// </summary>
         private void OnChildMouseUp(object sender, MouseButtonEventArgs args)
         {
             ((UIElement)sender).ReleaseMouseCapture();
 
-            if (sender is Rectangle)
+            if (m_resizers.Contains(sender as Rectangle))
                 IsResizing = false;
             else
                 m_isBeingDragged = false;
@@ -215,7 +215,7 @@ namespace Seldavex.WpfGraph
             m_startX2 = X2;
             m_startY2 = Y2;
 
-            if (sender is Rectangle)
+            if (m_resizers.Contains(sender as Rectangle))
                 IsResizing = true;
             else
                 m_isBeingDragged = true;
@@ -430,12 +430,15 @@ namespace Seldavex.WpfGraph
         {
             base.OnGraphChanged(oldGraph, newGraph);
 
-            // Removal from the old graph is posted to the dispatcher rather than done at once; the
-            // list is copied first so the loop does not walk m_resizers directly.
+            // Removal from the old graph is posted to the dispatcher rather than done at once, and is
+            // skipped if the box is back on that graph by then; the list is copied first so the
+            // loop does not walk m_resizers directly.
             if (oldGraph != null && IsResizeable)
             {
                 oldGraph.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    if (Graph == oldGraph)
+                        return;
                     var resizers = m_resizers.ToList();
                     foreach (var resizer in resizers)
                     {
@@ -456,7 +459,11 @@ namespace Seldavex.WpfGraph
                 foreach (var resizer in m_resizers)
                 {
                     if (((ResizeDirection)resizer.Tag & LockedResizeDirections) == 0)
+                    {
+                        // A handle whose removal from the old graph is still queued leaves it now.
+                        (resizer.Parent as Panel)?.Children.Remove(resizer);
                         newGraph.Children.Add(resizer);
+                    }
                 }
             }
         }

@@ -151,7 +151,7 @@ namespace Seldavex.WpfGraph
 		{
 			if (dependencyObject is GraphElement graphElement)
 			{
-				graphElement.Opacity = (double)args.NewValue;
+				graphElement.Opacity = 1.0 - (double)args.NewValue;
 				graphElement.OnOpacityChanged((double)args.NewValue);
 			}
 		}

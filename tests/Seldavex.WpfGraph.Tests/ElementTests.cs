@@ -18,7 +18,7 @@ namespace Seldavex.WpfGraph.Tests
 			// 20 px per unit on both axes, the plot shifted 50 px right.
 			var graph = WpfTest.SizedGraph(300, 100, 10, 5);
 			graph.XtoYRatio = 1;
-			var span = new GraphElement { X = 2, Y = 1, X1 = 4 };
+			var span = new GraphElement { X = 2, Y = 1, X1 = 4, Y1 = 0 };
 			var anchored = new GraphElement { Width = 40, Height = 20, OrigoPosition = OPosition.BottomRight };
 			var shifted = new GraphElement { X = 2, OffsetX = 1, ClipToGraph = true };
 			graph.Children.Add(span);
@@ -28,7 +28,17 @@ namespace Seldavex.WpfGraph.Tests
 			Assert.Equal(90, Canvas.GetLeft(span), 2);
 			Assert.Equal(80, Canvas.GetTop(span), 2);
 			Assert.Equal(40, span.Width, 2);
+			Assert.Equal(20, span.Height, 2);
 			Assert.Equal(new Thickness(-40, -20, 0, 0), anchored.Margin);
+
+			// Without a far end the size is left to layout again.
+			span.X1 = null;
+			span.Y1 = null;
+			Assert.True(double.IsNaN(span.Width));
+			Assert.True(double.IsNaN(span.Height));
+
+			span.Transparency = 0.25;
+			Assert.Equal(0.75, span.Opacity, 6);
 
 			// Now 15 px per unit with no shift: drawn at X - OffsetX = 1, the clip moving with it.
 			graph.MaxX = 20;
@@ -50,6 +60,11 @@ namespace Seldavex.WpfGraph.Tests
 			Assert.Equal(4, line.Y1, 6);
 			Assert.Equal(27, line.X2, 6);
 			Assert.Equal(36, line.Y2, 6);
+
+			// Moving the first end 30 px right makes the line vertical.
+			graphLine.X1PixelOffset = 30;
+			Assert.Equal(30, line.X1, 6);
+			Assert.Equal(5, line.Y1, 6);
 		});
 
 		[Fact]
@@ -70,6 +85,19 @@ namespace Seldavex.WpfGraph.Tests
 
 			Assert.Equal(6, graph.Children.Count);
 			Assert.DoesNotContain(graph.Children.OfType<Rectangle>(), handle => ((ResizeDirection)handle.Tag & ResizeDirection.Top) != 0);
+
+			// Content that is itself a rectangle is dragged, not taken for a handle.
+			box.IsDraggable = true;
+			box.Content = new Rectangle();
+			box.Child.RaiseEvent(new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Left) { RoutedEvent = UIElement.MouseDownEvent });
+			Assert.False(box.IsResizing);
+
+			// Moved to another graph, the box takes its handles along.
+			var other = new Graph();
+			graph.Children.Remove(box);
+			other.Children.Add(box);
+			Assert.Empty(graph.Children);
+			Assert.Equal(6, other.Children.Count);
 		});
 
 		[Fact]
@@ -103,6 +131,10 @@ namespace Seldavex.WpfGraph.Tests
 
 			items.Clear();
 			Assert.Empty(itemsControl.Children);
+
+			// An equal item gets no second view, and the items after it still get theirs.
+			itemsControl.ItemsSource = new[] { "a", "a", "b" };
+			Assert.Equal(new[] { "a", "b" }, itemsControl.Children.Cast<FrameworkElement>().Select(view => (string)view.DataContext));
 		});
 
 		[Fact]

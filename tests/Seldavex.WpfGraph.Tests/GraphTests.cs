@@ -131,6 +131,10 @@ namespace Seldavex.WpfGraph.Tests
 			graph.LastMousePosition = new Point(5, 2);
 			graph.RaiseEvent(new MouseEventArgs(Mouse.PrimaryDevice, 0) { RoutedEvent = UIElement.MouseLeaveEvent });
 			Assert.Equal(new Point(1, -1), graph.LastMousePosition);
+
+			// A finger that touched down elsewhere and slides on is not the pointer.
+			graph.RaiseEvent(new TouchEventArgs(new TestTouchDevice(1), 0) { RoutedEvent = UIElement.TouchMoveEvent });
+			Assert.Equal(new Point(1, -1), graph.LastMousePosition);
 		});
 
 		[Fact]
