@@ -51,9 +51,9 @@ namespace Seldavex.WpfGraph
 			get => (Action<Func<double, double, double, double, double>>)GetValue(GetDistanceCalculatorProperty); set => SetValue(GetDistanceCalculatorProperty, value);
 		}
 
-		private static void OnGetDistanceCalculatorPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+		private static void OnGetDistanceCalculatorPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
 		{
-			if (agrs.NewValue is Action<Func<double, double, double, double, double>> setter 
+			if (args.NewValue is Action<Func<double, double, double, double, double>> setter 
 			 && dependencyObject is Graph g)
 			{
 				// Hands the new setter a delegate bound to this graph. The delegate always uses
@@ -71,14 +71,14 @@ namespace Seldavex.WpfGraph
 			return Math.Sqrt(Math.Pow(CalculateScreenX(x1) - CalculateScreenX(x2), 2) + Math.Pow(CalculateScreenY(y1) - CalculateScreenY(y2), 2));
 		}
 
-		private static void OnSizingPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+		private static void OnSizingPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
 		{
 			var graph = (Graph)dependencyObject;
 			graph.RecalculateScale(graph.ActualWidth, graph.ActualHeight);
 			// Must run after RecalculateScale, which sets LastMousePosition from the pointer even
 			// when it is outside. This then resets it to the outside point.
 			graph.UpdatePointOutside(); 
-			graph.OnPropertyChanged(agrs.Property.Name);
+			graph.OnPropertyChanged(args.Property.Name);
 		}
 		
 		/// <summary>
@@ -238,8 +238,8 @@ namespace Seldavex.WpfGraph
 
 			if (XtoYRatio.HasValue)
 			{
-				var xtoYRatio = Math.Abs(XtoYRatio.Value);
-				var significant = false;
+				var ratio = Math.Abs(XtoYRatio.Value);
+				var letterbox = false;
 
 				// With a floating direction, that one bound is moved so the ratio holds inside the
 				// same area. It is clamped so it never passes the configured bound. Only when the
@@ -248,50 +248,50 @@ namespace Seldavex.WpfGraph
 				switch (m_floatingDirection)
 				{
 				case FloatingDirection.None:
-					significant = true;
+					letterbox = true;
 					break;
 				case FloatingDirection.MinX:
 					// Ranges here are linear spans even on a logarithmic axis.
-					minX = (double)(maxX - width * (xtoYRatio / (height / Math.Abs(maxY - minY))));
+					minX = (double)(maxX - width * (ratio / (height / Math.Abs(maxY - minY))));
 					minX = MinX < MaxX ? Math.Max(minX, MinX) : Math.Min(minX, MinX);
-					significant = minX == MinX;
+					letterbox = minX == MinX;
 					break;
 				case FloatingDirection.MaxX:
-					maxX = (double)(minX + width * (xtoYRatio / (height / Math.Abs(maxY - minY))));
+					maxX = (double)(minX + width * (ratio / (height / Math.Abs(maxY - minY))));
 					maxX = MinX < MaxX ? Math.Min(maxX, MaxX) : Math.Max(maxX, MaxX);
-					significant = maxX == MaxX;
+					letterbox = maxX == MaxX;
 					break;
 				case FloatingDirection.MinY:
-					minY = (double)(maxY - height / (width / Math.Abs(maxX - minX) * xtoYRatio));
+					minY = (double)(maxY - height / (width / Math.Abs(maxX - minX) * ratio));
 					minY = MinY < MaxY ? Math.Max(minY, MinY) : Math.Min(minY, MinY);
-					significant = minY == MinY;
+					letterbox = minY == MinY;
 					break;
 				case FloatingDirection.MaxY:
-					maxY = (double)(minY + height / (width / Math.Abs(maxX - minX) * xtoYRatio));
+					maxY = (double)(minY + height / (width / Math.Abs(maxX - minX) * ratio));
 					maxY = MinY < MaxY ? Math.Min(maxY, MaxY) : Math.Max(maxY, MaxY);
-					significant = maxY == MaxY;
+					letterbox = maxY == MaxY;
 					break;
 				}
 
-				if (significant)
+				if (letterbox)
 				{
 					var xPart = m_isXaxisLogarithmic ? Math.Log(maxX, m_logXBase) - Math.Log(minX, m_logXBase) : maxX - minX;
 					var yPart = m_isYaxisLogarithmic ? Math.Log(maxY, m_logYBase) - Math.Log(minY, m_logYBase) : maxY - minY;
 					
-					var xToYRatio = Math.Abs(xPart / yPart);
+					var spanRatio = Math.Abs(xPart / yPart);
 					
 					// Letterboxing gives Y r times the pixels per data unit of X. Example with r =
 					// 1: X 0..10 and Y 0..5 in 300x100 px gives 2 / 1 < 3, so width becomes 200
 					// and the plot shifts right by 50 px, i.e. 20 px per unit on both axes.
-					if (xToYRatio / xtoYRatio < Math.Abs(width / height))
+					if (spanRatio / ratio < Math.Abs(width / height))
 					{
-						var newWidth = (double)(height / (xtoYRatio / xToYRatio));
+						var newWidth = (double)(height / (ratio / spanRatio));
 						m_offsetX += (width - newWidth) / 2;
 						width = newWidth;
 					}
 					else
 					{
-						var newHeight = (double)(width * (xtoYRatio / xToYRatio));
+						var newHeight = (double)(width * (ratio / spanRatio));
 						m_offsetY += (height - newHeight) / 2;
 						height = newHeight;
 					}
@@ -688,12 +688,12 @@ namespace Seldavex.WpfGraph
 		{
 			get
 			{
-				var window = PresentationSource.FromVisual(this);
+				var source = PresentationSource.FromVisual(this);
 				// Not yet connected to a presentation source, so the default 96 is assumed.
 				// Otherwise a device transform of 1.5 gives 144.
-				if (window == null) return new Size(96, 96);
+				if (source == null) return new Size(96, 96);
 
-				var m = window.CompositionTarget.TransformToDevice;
+				var m = source.CompositionTarget.TransformToDevice;
 				return new Size(96.0 * m.M11, 96.0 * m.M22);
 			}
 		}

@@ -18,7 +18,7 @@ namespace Seldavex.WpfGraph
             typeof(DragDirection), typeof(GraphContent),
             new PropertyMetadata(DragDirection.None, OnDraggablePropertyChangedCallback));
 
-        private static void OnDraggablePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+        private static void OnDraggablePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
             if (dependencyObject is not GraphContent  content)
                 return;
@@ -40,12 +40,12 @@ namespace Seldavex.WpfGraph
         /// IsDraggable is a shortcut: true sets Draggable to XY and false sets it to None,
         /// overwriting any single-axis value.
         /// </summary>
-        private static void OnIsDraggablePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+        private static void OnIsDraggablePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
             if (dependencyObject is not GraphContent content) 
                 return;
       
-            content.Draggable = (bool)agrs.NewValue ? DragDirection.XY : DragDirection.None;
+            content.Draggable = (bool)args.NewValue ? DragDirection.XY : DragDirection.None;
 
             content.UpdateMouseEvents();
         }
@@ -123,7 +123,7 @@ namespace Seldavex.WpfGraph
             nameof(MouseClickAction), typeof(Action<MouseButtonEventArgs, object>), typeof(GraphContent),
             new PropertyMetadata(null, OnMouseClickActionChangedCallback));
 
-        private static void OnMouseClickActionChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+        private static void OnMouseClickActionChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
             if (dependencyObject is not GraphContent content)
                 return;

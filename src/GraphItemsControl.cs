@@ -16,7 +16,7 @@ namespace Seldavex.WpfGraph
 		public static readonly DependencyProperty ItemsSourceProperty;
 		static GraphItemsControl()
 		{
-			ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(GraphItemsControl), new FrameworkPropertyMetadata(null, OnItemSourcePropertyChangedCallback));
+			ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(GraphItemsControl), new FrameworkPropertyMetadata(null, OnItemsSourcePropertyChangedCallback));
 		}
 
 		private readonly Dictionary<object, FrameworkElement> m_map = new Dictionary<object, FrameworkElement>();
@@ -31,7 +31,7 @@ namespace Seldavex.WpfGraph
 			m_clipToGraph = false;
 		}
 
-		private static void OnItemSourcePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
+		private static void OnItemsSourcePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
 		{
 			if (!(dependencyObject is GraphItemsControl itemsControl))
 			{

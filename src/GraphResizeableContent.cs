@@ -154,46 +154,46 @@ namespace Seldavex.WpfGraph
         /// Moves the whole box on a drag of the content. Runs only between a press on the content
         /// and its release.
         /// </summary>
-        private void OnChildMouseMove(object sender, MouseEventArgs agrs)
+        private void OnChildMouseMove(object sender, MouseEventArgs args)
         {
             if (!m_isBeingDragged)
                 return;
 
-            var mousePosition = agrs.GetPosition((IInputElement)Parent);
+            var mousePosition = args.GetPosition((IInputElement)Parent);
             double diffX = 0;
             double diffY = 0;
 
             // The left edge is clamped first and the right edge is then placed at the same width,
             // so a drag moves the box without changing its size. Example: MinX 0, MaxX 100, width
             // 30, pointer asks for 80: X becomes 70 and X2 100.
-            var newScreenX = Graph.CalculateGraphX(mousePosition.X + m_diffX);
+            var newX = Graph.CalculateGraphX(mousePosition.X + m_diffX);
             // Width is read before X changes; reading it after would mix the old right edge with
             // the new left edge.
             diffX = X2 - X;
 
             // The MinX check runs before the MaxX check, so if the width exceeds the range the
             // MaxX check wins and the left edge can end below MinX.
-            if (newScreenX < MinX)
-                newScreenX = MinX;
-            if (newScreenX + diffX > MaxX)
-                newScreenX = MaxX - diffX;
+            if (newX < MinX)
+                newX = MinX;
+            if (newX + diffX > MaxX)
+                newX = MaxX - diffX;
 
             // X2 is coerced to [MinX, MaxX] when set; X is set first, so the pair is written as
             // one move.
-            X = newScreenX;
-            X2 = newScreenX + diffX;
+            X = newX;
+            X2 = newX + diffX;
 
             // Y is the top edge, so it is clamped to MaxY first and the bottom edge then to MinY.
-            var newScreenY = Graph.CalculateGraphY(mousePosition.Y + m_diffY);
+            var newY = Graph.CalculateGraphY(mousePosition.Y + m_diffY);
             diffY = Y2 - Y;
 
-            if (newScreenY > MaxY)
-                newScreenY = MaxY;
-            if (newScreenY + diffY < MinY)
-                newScreenY = MinY - diffY;
+            if (newY > MaxY)
+                newY = MaxY;
+            if (newY + diffY < MinY)
+                newY = MinY - diffY;
 
-            Y = newScreenY;
-            Y2 = newScreenY + diffY;
+            Y = newY;
+            Y2 = newY + diffY;
         }
 
         private void OnChildMouseDown(object sender, MouseButtonEventArgs args)
@@ -246,11 +246,11 @@ namespace Seldavex.WpfGraph
             set { SetValue(Y2Property, value); }
         }
 
-        private static object X2CoerceValueCallback(DependencyObject d, object basevalue)
+        private static object X2CoerceValueCallback(DependencyObject d, object baseValue)
         {
             var elem = (GraphResizeableContent)d;
 
-            var value = (double)basevalue;
+            var value = (double)baseValue;
 
             if (value < elem.MinX)
                 value = elem.MinX;
@@ -370,7 +370,7 @@ namespace Seldavex.WpfGraph
         }
 
         public static readonly DependencyProperty LockedResizeDirectionsProperty = DependencyProperty.Register(
-            "LockedResizeDirections", typeof(ResizeDirection), typeof(GraphResizeableContent), new PropertyMetadata(ResizeDirection.None, PropertyChangedCallback));
+            "LockedResizeDirections", typeof(ResizeDirection), typeof(GraphResizeableContent), new PropertyMetadata(ResizeDirection.None, OnLockedResizeDirectionsPropertyChangedCallback));
 
         public ResizeDirection LockedResizeDirections
         {
@@ -405,7 +405,7 @@ namespace Seldavex.WpfGraph
         /// Runs when LockedResizeDirections changes and repeats the IsResizeable logic, so either
         /// property can be changed in any order.
         /// </summary>
-        private static void PropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
+        private static void OnLockedResizeDirectionsPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
             var elem = dependencyObject as GraphResizeableContent;
             if (elem is null)
