@@ -133,9 +133,7 @@ namespace Seldavex.WpfGraph
 			// Without a graph, every point maps to (0,0).
 			if (Graph == null)
 				return new Point();
-			double screenX = Graph.CalculateScreenX(x);
-			double screenY = Graph.CalculateScreenY(y);
-			return new Point(screenX, screenY);
+			return new Point(Graph.CalculateScreenX(x), Graph.CalculateScreenY(y));
 		}
 
 		protected PathFigure Figure { get; }

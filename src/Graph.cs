@@ -209,10 +209,7 @@ namespace Seldavex.WpfGraph
 		{
 			base.OnRenderSizeChanged(sizeInfo);
 
-			var width = sizeInfo.NewSize.Width;
-			var height = sizeInfo.NewSize.Height;
-
-			RecalculateScale(width, height);
+			RecalculateScale(sizeInfo.NewSize.Width, sizeInfo.NewSize.Height);
 		}
 
 		private void RecalculateScale(double width, double height)
@@ -252,22 +249,22 @@ namespace Seldavex.WpfGraph
 					break;
 				case FloatingDirection.MinX:
 					// Ranges here are linear spans even on a logarithmic axis.
-					minX = (double)(maxX - width * (ratio / (height / Math.Abs(maxY - minY))));
+					minX = maxX - width * (ratio / (height / Math.Abs(maxY - minY)));
 					minX = MinX < MaxX ? Math.Max(minX, MinX) : Math.Min(minX, MinX);
 					letterbox = minX == MinX;
 					break;
 				case FloatingDirection.MaxX:
-					maxX = (double)(minX + width * (ratio / (height / Math.Abs(maxY - minY))));
+					maxX = minX + width * (ratio / (height / Math.Abs(maxY - minY)));
 					maxX = MinX < MaxX ? Math.Min(maxX, MaxX) : Math.Max(maxX, MaxX);
 					letterbox = maxX == MaxX;
 					break;
 				case FloatingDirection.MinY:
-					minY = (double)(maxY - height / (width / Math.Abs(maxX - minX) * ratio));
+					minY = maxY - height / (width / Math.Abs(maxX - minX) * ratio);
 					minY = MinY < MaxY ? Math.Max(minY, MinY) : Math.Min(minY, MinY);
 					letterbox = minY == MinY;
 					break;
 				case FloatingDirection.MaxY:
-					maxY = (double)(minY + height / (width / Math.Abs(maxX - minX) * ratio));
+					maxY = minY + height / (width / Math.Abs(maxX - minX) * ratio);
 					maxY = MinY < MaxY ? Math.Min(maxY, MaxY) : Math.Max(maxY, MaxY);
 					letterbox = maxY == MaxY;
 					break;
@@ -285,13 +282,13 @@ namespace Seldavex.WpfGraph
 					// and the plot shifts right by 50 px, i.e. 20 px per unit on both axes.
 					if (spanRatio / ratio < Math.Abs(width / height))
 					{
-						var newWidth = (double)(height / (ratio / spanRatio));
+						var newWidth = height / (ratio / spanRatio);
 						m_offsetX += (width - newWidth) / 2;
 						width = newWidth;
 					}
 					else
 					{
-						var newHeight = (double)(width * (ratio / spanRatio));
+						var newHeight = width * (ratio / spanRatio);
 						m_offsetY += (height - newHeight) / 2;
 						height = newHeight;
 					}
@@ -377,7 +374,7 @@ namespace Seldavex.WpfGraph
 		public double CalculateScreenY(double y)
 		{
 			if (!m_isYaxisLogarithmic)
-				return m_offsetY + -y * m_factorY;
+				return m_offsetY - y * m_factorY;
 
 			return y <= 0 ? 0 : m_offsetY - Math.Log(y, m_logYBase) * m_factorY;
 		}
@@ -393,9 +390,9 @@ namespace Seldavex.WpfGraph
 		public double CalculateGraphY(double y)
 		{
 			if (!m_isYaxisLogarithmic)
-				return (-y + m_offsetY) / m_factorY;
+				return (m_offsetY - y) / m_factorY;
 			
-			return Math.Pow(m_logYBase, (-y + m_offsetY) / m_factorY);
+			return Math.Pow(m_logYBase, (m_offsetY - y) / m_factorY);
 		}
 
 		public Action<double, double> TouchScroll { get => (Action<double, double>)GetValue(TouchScrollProperty); set => SetValue(TouchScrollProperty, value); }

@@ -221,10 +221,10 @@ namespace Seldavex.WpfGraph
             var res = DragPreviewMoveAction?.Invoke(graphX, graphY);
             if (res != null)
             {
-                if (res.Value.Item1 != null)
-                    X = res.Value.Item1.Value;
-                if (res.Value.Item2 != null)
-                    Y = res.Value.Item2.Value;
+                if (res.Value.X != null)
+                    X = res.Value.X.Value;
+                if (res.Value.Y != null)
+                    Y = res.Value.Y.Value;
             }
             else
             {

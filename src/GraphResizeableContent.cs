@@ -160,8 +160,6 @@ namespace Seldavex.WpfGraph
                 return;
 
             var mousePosition = args.GetPosition((IInputElement)Parent);
-            double diffX = 0;
-            double diffY = 0;
 
             // The left edge is clamped first and the right edge is then placed at the same width,
             // so a drag moves the box without changing its size. Example: MinX 0, MaxX 100, width
@@ -169,7 +167,7 @@ namespace Seldavex.WpfGraph
             var newX = Graph.CalculateGraphX(mousePosition.X + m_diffX);
             // Width is read before X changes; reading it after would mix the old right edge with
             // the new left edge.
-            diffX = X2 - X;
+            var diffX = X2 - X;
 
             // The MinX check runs before the MaxX check, so if the width exceeds the range the
             // MaxX check wins and the left edge can end below MinX.
@@ -185,7 +183,7 @@ namespace Seldavex.WpfGraph
 
             // Y is the top edge, so it is clamped to MaxY first and the bottom edge then to MinY.
             var newY = Graph.CalculateGraphY(mousePosition.Y + m_diffY);
-            diffY = Y2 - Y;
+            var diffY = Y2 - Y;
 
             if (newY > MaxY)
                 newY = MaxY;
