@@ -47,7 +47,8 @@ namespace Seldavex.WpfGraph
 		public static readonly DependencyProperty UnclipPaddingProperty = DependencyProperty.Register(nameof(UnclipPadding), typeof(bool), typeof(Graph), new FrameworkPropertyMetadata(false, OnSizingPropertyChangedCallback));
 
 
-		public Action<Func<double, double, double, double, double>>        GetDistanceCalculator {
+		public Action<Func<double, double, double, double, double>> GetDistanceCalculator
+		{
 			get => (Action<Func<double, double, double, double, double>>)GetValue(GetDistanceCalculatorProperty); set => SetValue(GetDistanceCalculatorProperty, value);
 		}
 

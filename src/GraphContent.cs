@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Markup;
-using System.Diagnostics.CodeAnalysis;
-using System.ComponentModel.Design;
 
 namespace Seldavex.WpfGraph
 {
@@ -20,11 +18,11 @@ namespace Seldavex.WpfGraph
 
         private static void OnDraggablePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
-            if (dependencyObject is not GraphContent  content)
+            if (dependencyObject is not GraphContent content)
                 return;
-                
-                content.UpdateMouseEvents();
-            }
+
+            content.UpdateMouseEvents();
+        }
 
         public DragDirection Draggable
         {
